@@ -1,0 +1,15 @@
+using System.Drawing.Imaging;
+using Alletor.Crystal.FileFormats;
+
+namespace Alletor.Crystal.Controls
+{
+	public enum CrystalCollectorType
+	{
+		CrystalFileCollector,
+		CrystalZipCollector,
+		CrystalMemoryZipCollector,
+		CrystalRarCollector,
+		CrystalDesignCollector,
+		CrystalMemoryCollector,
+	}
+}

@@ -1,0 +1,41 @@
+using System.Windows.Forms;
+using System.Drawing.Imaging;
+using Alletor.Crystal;
+using Alletor.Crystal.Types;
+using Alletor.Crystal.Controls;
+using Alletor.Crystal.FileFormats;
+
+namespace Alletor.Crystal.Controls
+{
+	#region Enumeration
+
+	public enum SizeMode
+	{
+		Scrollable,
+		RatioStretch,
+		CDisplay
+	}
+
+	public enum SlideType
+	{
+		LeftSlide,
+		RightSlide,
+		TopSlide,
+		BottomSlide
+	}
+
+	public enum SlideShowEffect
+	{
+		Fade,
+		Iris,
+		Slide,
+		Spin,
+		Cycle = 9
+
+	}
+	#endregion
+
+
+	#region class CrystalImageViewer
+	#endregion
+}

@@ -1,0 +1,11 @@
+namespace Alletor.Crystal.Controls
+{
+	public enum CrystalThumbState
+	{
+		Normal,
+		Pressed,
+		Erased,
+		Hover,
+		Disabled,
+	}
+}

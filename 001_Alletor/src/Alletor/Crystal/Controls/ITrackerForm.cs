@@ -1,0 +1,12 @@
+using System.Windows.Forms;
+
+namespace Alletor.Crystal.Controls
+{
+	internal interface ITrackerForm
+	{
+		CrystalPictureTracker Tracker
+		{
+			get;
+		}
+	}
+}

@@ -1,0 +1,212 @@
+using System;
+
+namespace Raldanex.Windows.Forms.Native
+{
+	// Draw caption enumerations
+	public enum DC : uint
+	{
+		ACTIVE = 0x0001,
+		SMALLCAP = 0x0002,
+		ICON = 0x0004,
+		TEXT = 0x0008,
+		INBUTTON = 0x0010,
+		GRADIENT = 0x0020,
+		BUTTONS = 0x1000,
+	}
+
+	[Flags]
+	public enum DCX
+	{
+		WINDOW = 0x00000001,
+		CACHE = 0x00000002,
+		NORESETATTRS = 0x00000004,
+		CLIPCHILDREN = 0x00000008,
+		CLIPSIBLINGS = 0x00000010,
+		PARENTCLIP = 0x00000020,
+		EXCLUDERGN = 0x00000040,
+		INTERSECTRGN = 0x00000080,
+		EXCLUDEUPDATE = 0x00000100,
+		INTERSECTUPDATE = 0x00000200,
+		LOCKWINDOWUPDATE = 0x00000400,
+		VALIDATE = 0x00200000,
+	}
+
+	// Listview enumerations
+	public enum LVCF
+	{
+		FMT = 0x0001,
+		WIDTH = 0x0002,
+		TEXT = 0x0004,
+		SUBITEM = 0x0008,
+		IMAGE = 0x0010,
+		ORDER = 0x0020,
+	}
+
+	public enum LVCFMT
+	{
+		LEFT = 0x0000,
+		RIGHT = 0x0001,
+		CENTER = 0x0002,
+		IMAGE = 0x0800,
+		BITMAP_ON_RIGHT = 0x1000,
+		COL_HAS_IMAGES = 0x8000,
+	}
+
+	public enum LVIF
+	{
+		TEXT = 0x0001,
+		IMAGE = 0x0002,
+		PARAM = 0x0004,
+		STATE = 0x0008,
+	}
+
+	public enum LVIS : uint
+	{
+		FOCUSED = 0x0001,
+		SELECTED = 0x0002,
+		CUT = 0x0004,
+		DROPHILITED = 0x0008,
+		GLOW = 0x0010,
+		ACTIVATING = 0x0020,
+		OVERLAYMASK = 0x0F00,
+		STATEIMAGEMASK = 0xF000,
+	}
+
+	public enum LVM
+	{
+		FIRST = 0x1000,
+		SETITEMCOUNT = (FIRST + 47),
+		SETITEMSTATE = (FIRST + 43),
+		INSERTCOLUMNA = (FIRST + 27),
+		INSERTCOLUMNW = (FIRST + 97),
+		REDRAWITEMS = (FIRST + 21),
+		ENSUREVISIBLE = (FIRST + 19),
+		SETEXTENDEDLISTVIEWSTYLE = (FIRST + 54),
+		GETCOLUMNWIDTH = (FIRST + 29),
+		DELETECOLUMN = (FIRST + 28),
+		GETCOLUMNORDERARRAY = (FIRST + 59),
+	}
+
+	public enum LVN
+	{
+		GETDISPINFOA = ((0 - 100) - 50),
+		GETDISPINFOW = ((0 - 100) - 77),
+		ITEMACTIVATE = ((0 - 100) - 14),
+		ITEMCHANGED = ((0 - 100) - 1)
+	}
+
+	public enum LVS
+	{
+		ICON = 0x0000,
+		REPORT = 0x0001,
+		SMALLICON = 0x0002,
+		LIST = 0x0003,
+		TYPEMASK = 0x0003,
+		SINGLESEL = 0x0004,
+		SHOWSELALWAYS = 0x0008,
+		SORTASCENDING = 0x0010,
+		SORTDESCENDING = 0x0020,
+		SHAREIMAGELISTS = 0x0040,
+		NOLABELWRAP = 0x0080,
+		AUTOARRANGE = 0x0100,
+		EDITLABELS = 0x0200,
+		OWNERDATA = 0x1000,
+		NOSCROLL = 0x2000,
+		TYPESTYLEMASK = 0xfc00,
+		ALIGNTOP = 0x0000,
+		ALIGNLEFT = 0x0800,
+		ALIGNMASK = 0x0c00,
+		OWNERDRAWFIXED = 0x0400,
+		NOCOLUMNHEADER = 0x4000,
+		NOSORTHEADER = 0x8000
+	}
+
+	public enum LVSICF
+	{
+		NOINVALIDATEALL = 0x00000001,
+		NOSCROLL = 0x00000002,
+	}
+
+	public enum LVS_EX
+	{
+		GRIDLINES = 1,
+		SUBITEMIMAGES = 2,
+		CHECKBOXES = 4,
+		TRACKSELECT = 8,
+		HEADERDRAGDROP = 0x10,
+		FULLROWSELECT = 0x20,
+		ONECLICKACTIVATE = 0x40,
+		TWOCLICKACTIVATE = 0x80,
+		FLATSB = 0x100,
+		REGIONAL = 0x200,
+		INFOTIP = 0x400,
+		UNDERLINEHOT = 0x800,
+		UNDERLINECOLD = 0x1000,
+		MULTIWORKAREAS = 0x2000,
+		LABELTIP = 0x4000,
+		BORDERSELECT = 0x8000,
+		DOUBLEBUFFER = 0x10000,
+		HIDELABELS = 0x20000,
+		SINGLEROW = 0x40000,
+		SNAPTOGRID = 0x80000,     // Icons automatically snap to grid.
+		SIMPLESELECT = 0x100000,  // Also changes overlay rendering to top right for icon mode.
+	}
+
+	// Mouse activation enumerations
+	public enum MA
+	{
+		ACTIVATE = 1,
+		ACTIVATEANDEAT = 2,
+		NOACTIVATE = 3,
+		NOACTIVATEANDEAT = 4
+	}
+
+	// Notify mesaages
+	public enum NM
+	{
+		CLICK = (0 - 2),
+		DBLCLK = (0 - 3),
+		RCLICK = (0 - 5),
+		RDBLCLK = (0 - 6),
+		CUSTOMDRAW = (0 - 12),
+		RELEASEDCAPTURE = (0 - 16)
+	}
+
+	// SPI flags
+	[Flags]
+	enum SPIF
+	{
+		None = 0,
+		SPIF_UPDATEINIFILE = 1, //Writes the new system-wide parameter setting to the user profile.
+		SPIF_SENDCHANGE = 0x0002, //Broadcasts the WM_SETTINGCHANGE message after updating the user profile.
+		SPIF_SENDWININICHANGE = 2,//Same as SPIF_SENDCHANGE.
+	}
+
+	[Flags]
+	public enum RDW : uint
+	{
+		INVALIDATE = 0x0001,
+		INTERNALPAINT = 0x0002,
+		ERASE = 0x0004,
+		VALIDATE = 0x0008,
+		NOINTERNALPAINT = 0x0010,
+		NOERASE = 0x0020,
+		NOCHILDREN = 0x0040,
+		ALLCHILDREN = 0x0080,
+		UPDATENOW = 0x0100,
+		ERASENOW = 0x0200,
+		FRAME = 0x0400,
+		NOFRAME = 0x0800
+	}
+
+	// Tracking mouse enumerations
+	[Flags]
+	public enum TME : uint
+	{
+		HOVER = 0x00000001,
+		LEAVE = 0x00000002,
+		NONCLIENT = 0x00000010,
+		QUERY = 0x40000000,
+		CANCEL = 0x80000000,
+	}
+}
