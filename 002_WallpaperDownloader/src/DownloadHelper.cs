@@ -22,6 +22,7 @@ namespace WallpaperDownloader
         private const string REG_VALUE_INTERVAL_DOWNLOAD = "DownloadInterval";
         private const string REG_VALUE_IMAGE_TO_DOWNLOAD = "PendingDownload";
         private const string REG_VALUE_VERSION_TO_UPGRADE = "NewVersion";
+        private const string REG_VALUE_UPGRADE_URL = "NewVersionURL";
         
         private static DownloadHelper _instance = new DownloadHelper();
         private DateTime _lastSyncTime ;
@@ -32,6 +33,7 @@ namespace WallpaperDownloader
         private List<ImageObject> _listAllImages;
         private int _intervalDownload = (2* 3600 *1000); //Two Hours
         private string _upgradeVersion;
+        private string _upgradeURL;
 
         private string _lastErrorMessage;
         private Object _lockDownloadInProgress;
@@ -152,6 +154,7 @@ namespace WallpaperDownloader
             // Get last upgrade Check Time
             string strValueUpgrade = (string)keyWallpaper.GetValue(REG_VALUE_LAST_UPGRADE_CHECK);
             _upgradeVersion = (string)keyWallpaper.GetValue(REG_VALUE_VERSION_TO_UPGRADE);
+            _upgradeURL = (string)keyWallpaper.GetValue(REG_VALUE_UPGRADE_URL);
             if (!string.IsNullOrEmpty(strValueUpgrade))
             {
                 _lastCheckUpgradeTime = DateTime.Parse(strValueUpgrade);
@@ -198,6 +201,7 @@ namespace WallpaperDownloader
             if (!string.IsNullOrEmpty(_upgradeVersion))
             {
                 keyWallpaper.SetValue(REG_VALUE_VERSION_TO_UPGRADE, _upgradeVersion, RegistryValueKind.String);
+                keyWallpaper.SetValue(REG_VALUE_UPGRADE_URL, _upgradeURL ?? string.Empty, RegistryValueKind.String);
             }
             
             keyWallpaper.SetValue(REG_VALUE_INTERVAL_DOWNLOAD, _intervalDownload, RegistryValueKind.DWord);
@@ -625,7 +629,7 @@ namespace WallpaperDownloader
                         }
                         else if (responseLine.StartsWith("url:"))
                         {
-                            string upgradeURL = responseLine.Substring(4);
+                            _upgradeURL = responseLine.Substring(4);
                         }
                         
                         responseLine = reader.ReadLine();
@@ -650,6 +654,11 @@ namespace WallpaperDownloader
                 Trace.WriteLine(ex.Message);
             }
             return fNeedToUpdate;
+        }
+
+        public string GetUpgradeURL()
+        {
+            return _upgradeURL;
         }
 
         public bool ShouldUpgrade()

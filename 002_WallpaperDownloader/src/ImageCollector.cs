@@ -71,7 +71,7 @@ namespace WallpaperDownloader
 
                 if (!useSelection)
                 {
-                    SortCrystalList(CrystalSortType.FileNameAsc, false, crystalGroup.CrystalImageList);
+                    SortCrystalList(CrystalSortType.ImageName, false, crystalGroup.CrystalImageList);
                 }
 
                 //Add the crystal group to the model
@@ -87,6 +87,10 @@ namespace WallpaperDownloader
                 // before because the collection process takes so much time.
                 GridModel.CalculateVirtualGrid();
                 UpdateResizeVirtualGrid();
+
+                // thumbnail the images in the background
+                _collectThread = new System.Threading.Thread(new System.Threading.ThreadStart(CollectThumbnailImages));
+                _collectThread.Start();
             }
 
             return needToCalc;

@@ -111,6 +111,44 @@ namespace WallpaperDownloader
         public static string FIND_MORE() { return "Search "; }
 
         public static string CHECK_ACCOUNT() { return "Checking your account ..."; }
-        
+
+        // Menu and dialog captions of the main window
+        public static string MENU_FEED() { return "Feed"; }
+        public static string MENU_OPEN() { return "Open"; }
+        public static string MENU_CHECK_NEW() { return "Check for new wallpapers"; }
+        public static string MENU_DOWNLOAD_NEW() { return "Download new wallpapers"; }
+        public static string MENU_DOWNLOAD_ALL() { return "Download all wallpapers"; }
+        public static string MENU_CHECK_UPGRADE() { return "Check for upgrade"; }
+        public static string MENU_EXIT() { return "Exit"; }
+        public static string MENU_NEXT() { return "Next wallpaper"; }
+        public static string MENU_PREVIOUS() { return "Previous wallpaper"; }
+        public static string MENU_SET_WALLPAPER() { return "Set as wallpaper"; }
+        public static string MENU_WALLPAPER_PAGE() { return "Current wallpaper's page"; }
+        public static string MENU_SHUFFLE() { return "Shuffle"; }
+        public static string MENU_SLIDESHOW() { return "Slideshow"; }
+        public static string MENU_SLIDESHOW_INTERVAL() { return "Slideshow interval..."; }
+        public static string MENU_STYLE() { return "Style"; }
+        public static string STYLE_NAME(DesktopBackgroundStyle style) { return style.ToString(); }
+        public static string MENU_BACKGROUND_COLOR() { return "Background color..."; }
+        public static string MENU_IMAGE_SET() { return "Image set"; }
+        public static string MENU_LATEST_IMAGES() { return "Latest images..."; }
+        public static string MENU_ALL_IMAGES() { return "All images"; }
+        public static string MENU_MY_SELECTION() { return "My selection"; }
+        public static string MENU_ADD_SELECTION() { return "Add to my selection"; }
+        public static string MENU_REMOVE_SELECTION() { return "Remove from my selection"; }
+        public static string MENU_OPTIONS() { return "Options"; }
+        public static string MENU_SAVE_FOLDER() { return "Save folder..."; }
+        public static string MENU_AUTO_STARTUP() { return "Run at startup"; }
+        public static string MENU_AUTO_DOWNLOAD() { return "Auto download"; }
+        public static string MENU_AUTO_SLIDESHOW() { return "Auto slideshow"; }
+        public static string MENU_PROXY() { return "Proxy"; }
+        public static string PROXY_NAME(SettingHelper.ProxyType proxy) { return proxy == SettingHelper.ProxyType.HTTP ? "HTTP..." : proxy.ToString(); }
+        public static string LABEL_PROXY_HOST() { return "Host:port"; }
+        public static string LABEL_USER_NAME() { return "User name"; }
+        public static string LABEL_PASSWORD() { return "Password"; }
+        public static string LABEL_EMAIL() { return "Email"; }
+        public static string LABEL_IMAGE_COUNT() { return "Number of images"; }
+        public static string LABEL_INTERVAL() { return "Interval"; }
+        public static string OK() { return "OK"; }
     }
 }

@@ -565,10 +565,9 @@ namespace WallpaperDownloader
             List<string> dst = new List<string>(orig.Count + 1);
             foreach (string f in orig)
             {
-                // User-selection entries are returned as stored, while folder entries are expanded
-                // to full paths. The result is a copy, so callers cannot change the internal
-                // lists.
-                string wp = (UseUserSelectedImages()) ? f : SettingHelper.get().GetImageFullPath(f);
+                // Both lists hold file names of the save folder, expanded here to full paths. The
+                // result is a copy, so callers cannot change the internal lists.
+                string wp = SettingHelper.get().GetImageFullPath(f);
                 dst.Add(wp);
             }
 

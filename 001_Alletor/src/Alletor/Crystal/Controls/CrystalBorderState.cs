@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
-using Alletor.Crystal.Types;
 
 namespace Alletor.Crystal.Controls
 {

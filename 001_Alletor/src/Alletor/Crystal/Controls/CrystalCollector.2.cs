@@ -1,7 +1,6 @@
 using System;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
-using Alletor.Crystal.Types;
 using Raldanex.Windows.Forms.Native;
 using log4net;
 

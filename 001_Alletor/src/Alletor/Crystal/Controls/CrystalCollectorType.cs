@@ -1,5 +1,4 @@
 using System.Drawing.Imaging;
-using Alletor.Crystal.FileFormats;
 
 namespace Alletor.Crystal.Controls
 {

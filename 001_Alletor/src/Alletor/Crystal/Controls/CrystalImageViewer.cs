@@ -1,9 +1,7 @@
 using System.Windows.Forms;
 using System.Drawing.Imaging;
 using Alletor.Crystal;
-using Alletor.Crystal.Types;
 using Alletor.Crystal.Controls;
-using Alletor.Crystal.FileFormats;
 
 namespace Alletor.Crystal.Controls
 {

@@ -114,7 +114,8 @@ namespace Alletor.Crystal.Controls
 
 		public virtual bool Exists(string thumbFullPath, DateTime lastWriteTime)
 		{
-			return File.Exists(thumbFullPath) && lastWriteTime == File.GetLastWriteTime(thumbFullPath);
+			// File systems keep times to the microsecond at best, so a stored time may lose its last tick
+			return File.Exists(thumbFullPath) && Math.Abs((lastWriteTime - File.GetLastWriteTime(thumbFullPath)).Ticks) < 10;
 		}
 
 		public virtual void AdjustThumbLocation(CrystalImageItem imageItem)

@@ -81,4 +81,40 @@ namespace Raldanex.Windows.Forms.Native
 		public int x;
 		public int y;
 	}
+
+	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Auto)]
+	public struct LVITEMW
+	{
+		public LVIF mask;
+		public int iItem;
+		public int iSubItem;
+		public LVIS state;
+		public LVIS stateMask;
+		[MarshalAs(UnmanagedType.LPWStr)] public string pszText;
+		public int cchTextMax;
+		public int iImage;
+		public IntPtr lParam;
+		public int iIndent;
+	}
+
+	[StructLayout(LayoutKind.Sequential)]
+	public struct RECT
+	{
+		public int left;
+		public int top;
+		public int right;
+		public int bottom;
+	}
+
+	[StructLayout(LayoutKind.Sequential)]
+	public struct WINDOWPOS
+	{
+		public IntPtr hwnd;
+		public IntPtr hwndInsertAfter;
+		public int x;
+		public int y;
+		public int cx;
+		public int cy;
+		public uint flags;
+	}
 }
