@@ -142,7 +142,7 @@ namespace WallpaperDownloader
         public static string MENU_AUTO_DOWNLOAD() { return "Auto download"; }
         public static string MENU_AUTO_SLIDESHOW() { return "Auto slideshow"; }
         public static string MENU_PROXY() { return "Proxy"; }
-        public static string PROXY_NAME(SettingHelper.ProxyType proxy) { return proxy == SettingHelper.ProxyType.HTTP ? "HTTP..." : proxy.ToString(); }
+        public static string PROXY_NAME(SettingHelper.ProxyType proxy) { return proxy == SettingHelper.ProxyType.HTTP ? "HTTP..." : proxy == SettingHelper.ProxyType.NONE ? "None" : "Auto"; }
         public static string LABEL_PROXY_HOST() { return "Host:port"; }
         public static string LABEL_USER_NAME() { return "User name"; }
         public static string LABEL_PASSWORD() { return "Password"; }
