@@ -25,6 +25,7 @@ namespace WallpaperDownloader
         private System.Windows.Forms.Timer _syncTimer;
         private System.Windows.Forms.Timer _slideShowTimer;
         private bool _startMinimized;
+        private bool _checksStarted;
         private bool _exiting;
         private bool _downloading;
 
@@ -254,6 +255,10 @@ namespace WallpaperDownloader
 
         private void StartChecks()
         {
+            // Once, when the window first shows or, started minimized, once it runs
+            if (_checksStarted)
+                return;
+            _checksStarted = true;
             if (DownloadHelper.get().ShouldUpgrade())
                 AskForUpgrade();
             else if (DownloadHelper.get().CanCheckUpgradeNow())
