@@ -116,13 +116,6 @@ namespace WallpaperDownloader
             base.OnFormClosing(e);
         }
 
-        protected override void OnResizeEnd(EventArgs e)
-        {
-            base.OnResizeEnd(e);
-            SettingHelper.get().MainFormWidth = Width;
-            SettingHelper.get().MainFormHeight = Height;
-        }
-
         private void ShowWindow()
         {
             _startMinimized = false;
@@ -143,6 +136,8 @@ namespace WallpaperDownloader
                 return;
             _exiting = true;
             _collector.StopCollection();
+            SettingHelper.get().MainFormWidth = Width;
+            SettingHelper.get().MainFormHeight = Height;
             SettingHelper.get().Save();
             Program.ReleaseMutexes();
             _trayIcon.Visible = false;

@@ -16,7 +16,6 @@ namespace Meldavio
         /// </summary>
         public enum OpenMode
         {
-            List,
             Extract
         }
 
@@ -36,7 +35,6 @@ namespace Meldavio
         public string ArchivePathName
         {
             get { return _archivePathName; }
-            set { _archivePathName = value; }
         }
 
         /// <summary>
