@@ -186,19 +186,26 @@ namespace Alletor.Crystal.Controls
 		/// </summary>
 		protected virtual void SetToolTipText(ref CrystalImageItem theImage, FileInfo fileInfo)
 		{
+			SetToolTipText(ref theImage, fileInfo.LastWriteTime, fileInfo.Extension, fileInfo.Length);
+		}
+
+		/// <summary>
+		/// Sets the tooltip from an image's date, extension (such as ".jpg") and size in bytes
+		/// </summary>
+		protected void SetToolTipText(ref CrystalImageItem theImage, DateTime lastWriteTime, string extension, long length)
+		{
 			StringBuilder str = new StringBuilder();
 			str.Append(theImage.ImageName);
 			str.Append("\n");
-			str.Append(fileInfo.LastWriteTime.ToShortDateString());
+			str.Append(lastWriteTime.ToShortDateString());
 			str.Append("\nType: ");
-			string extension = fileInfo.Extension;
 			if (extension != string.Empty)
 				extension = extension.Remove(0, 1);
 			theImage.ImageFormatString = extension.ToUpper();
 			str.Append(theImage.ImageFormatString);
 			str.Append(" Image");
 			str.Append("\nSize: ");
-			theImage.ImageSize = CrystalTools.FormatFileSizeString(fileInfo.Length);
+			theImage.ImageSize = CrystalTools.FormatFileSizeString(length);
 			str.Append(theImage.ImageSize);
 			theImage.ToolTipText = str.ToString();
 		}

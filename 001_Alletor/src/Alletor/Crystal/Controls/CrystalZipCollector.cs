@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.IO.Compression;
-using System.Text;
 using System.Windows.Forms;
 using Alletor.Crystal.Tools;
 
@@ -137,9 +136,7 @@ namespace Alletor.Crystal.Controls
 					newImage.LastWriteTime = entry.LastWriteTime.DateTime;
 					newImage.CreationTime = entry.LastWriteTime.DateTime;
 					SetImageFormat(ref newImage, Path.GetExtension(entry.Name));
-					newImage.ImageFormatString = Path.GetExtension(entry.Name).TrimStart('.').ToUpper();
-					newImage.ImageSize = CrystalTools.FormatFileSizeString(entry.Length);
-					newImage.ToolTipText = newImage.ImageName + "\n" + newImage.LastWriteTime.ToShortDateString() + "\nType: " + newImage.ImageFormatString + " Image\nSize: " + newImage.ImageSize;
+					SetToolTipText(ref newImage, newImage.LastWriteTime, Path.GetExtension(entry.Name), entry.Length);
 					newImage.BorderColor = GridView.CellBorderColor;
 					Thumbnailer.AdjustThumbLocation(newImage);
 					crystalImageList.Add(newImage);
