@@ -274,13 +274,19 @@ namespace Tests
 		{
 			CrystalMemoryCollector memory = NewMemoryCollector("one.jpg", "two.jpg");
 			Assert.True(memory.CollectImages());
-			Assert.Null(memory.AddImage(new Bitmap(5, 5), null, "nothumb.jpg"));
-			CrystalImageItem item = memory.GridModel[0];
-			item.ThumbnailImage = null;
+			// Without a thumbnail, one is made from the full image when needed
+			Assert.Null(memory.AddImage(null, new Bitmap(5, 5), "nofull.jpg"));
+			CrystalImageItem item = memory.AddImage(new Bitmap(300, 150), null, "nothumb.jpg");
+			memory.UpdateGrid();
 			Assert.True(memory.LoadThumbnailImage(ref item));
 			Assert.True(item.ThumbnailImage.Width <= item.ImageRect.Width);
+			// Purged, the view is emptied and stays the collector's
+			CrystalImageGridView view = memory.GridView;
+			Assert.NotEqual(0, view.AutoScrollMinSize.Height);
 			memory.PurgeImages();
 			Assert.Equal(0, memory.GridModel.Count);
+			Assert.Equal(0, view.AutoScrollMinSize.Height);
+			Assert.Same(view, memory.GridView);
 
 			CrystalDesignCollector design = new CrystalDesignCollector();
 			Assert.False(design.CollectImages());

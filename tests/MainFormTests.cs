@@ -44,6 +44,7 @@ namespace Tests
 			// Synced two days ago, upgrade checked today: the window starts without checking by itself
 			DownloadHelper helper = DownloadHelper.get();
 			SetField(helper, "_lastSyncTime", DateTime.UtcNow.AddDays(-2));
+			SetField(helper, "_lastDownloadAllTime", DateTime.MinValue);
 			SetField(helper, "_firstTimeUser", false);
 			SetField(helper, "_lastCheckUpgradeTime", DateTime.UtcNow);
 			SetField(helper, "_upgradeVersion", string.Empty);
@@ -207,11 +208,11 @@ namespace Tests
 
 			foreach (string file in Directory.GetFiles(_feed.SaveFolder, "Sample*"))
 				File.Delete(file);
-			SetField(DownloadHelper.get(), "_lastSyncTime", DateTime.UtcNow.AddDays(-2));
 			Click(ResHelper.MENU_DOWNLOAD_ALL());
 			Assert.True(TestSupport.WaitFor(() => Status == ResHelper.DOWNLOADED_IMAGE_COUNT(12)));
 			Assert.Equal(15, Directory.GetFiles(_feed.SaveFolder).Length);
 
+			SetField(DownloadHelper.get(), "_lastDownloadAllTime", DateTime.UtcNow.AddDays(-2));
 			_feed.StartTrialDaysAgo(40);
 			Click(ResHelper.MENU_DOWNLOAD_ALL());
 			AssertMessage(ResHelper.USER_ACCOUNT_REQUIRED());

@@ -44,7 +44,8 @@ namespace Tests
 			public readonly CrystalComicShow Comic = new CrystalComicShow { Dock = DockStyle.Fill };
 			public readonly WaitForm Wait = new WaitForm();
 			public readonly CrystalComicShowController Controller = new CrystalComicShowController();
-			public bool Ready;
+			public int ReadyCount;
+			public bool Ready { get { return ReadyCount > 0; } }
 
 			public Viewer()
 			{
@@ -55,7 +56,7 @@ namespace Tests
 				Controller.PictureShow = Comic;
 				Controller.ImageForm = Form;
 				Controller.WaitUnpackForm = Wait;
-				Controller.CDisplayModeReady += delegate { Ready = true; };
+				Controller.CDisplayModeReady += delegate { ReadyCount++; };
 			}
 
 			public void Dispose()
@@ -83,6 +84,24 @@ namespace Tests
 				Assert.Equal("cover", viewer.Controller.CurrentImage.DisplayName);
 				Assert.NotNull(viewer.Comic.Image);
 				Assert.Equal(0, viewer.Controller.GetSelectedItemIndex());
+			}
+		}
+
+		[Fact]
+		public void AComicOfMoreThanFourPagesIsReadyOnce()
+		{
+			string folder = TestSupport.NewFolder();
+			string zip = Path.Combine(folder, "six.cbz");
+			using (System.IO.Compression.ZipArchive archive = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Create))
+			{
+				for (int i = 1; i <= 6; i++)
+					System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(archive, TestSupport.MakeImage(folder, "page" + i + ".png", Color.Red), "page" + i + ".png");
+			}
+			using (Viewer viewer = new Viewer())
+			{
+				Assert.True(viewer.Controller.InitCollector(zip));
+				Assert.True(TestSupport.WaitFor(() => viewer.Ready && !viewer.Wait.Visible));
+				Assert.Equal(1, viewer.ReadyCount);
 			}
 		}
 

@@ -78,8 +78,9 @@ namespace Tests
 			_feed = feed;
 			feed.StartTrialDaysAgo(0);
 			SettingHelper.get().ProxyAddress = "127.0.0.1:" + feed.Port;
-			// A sync more than 15 seconds ago, and nothing synced yet
+			// A sync and a download of all more than 15 seconds ago, and nothing synced yet
 			SetField(DownloadHelper.get(), "_lastSyncTime", DateTime.MinValue);
+			SetField(DownloadHelper.get(), "_lastDownloadAllTime", DateTime.MinValue);
 			((Hashtable)GetField(DownloadHelper.get(), "_tableImages")).Clear();
 			((List<string>)GetField(DownloadHelper.get(), "_listImagesToDownload")).Clear();
 			foreach (string file in Directory.GetFiles(feed.SaveFolder))
@@ -140,11 +141,16 @@ namespace Tests
 		{
 			List<int> counts = new List<int>();
 			int downloaded = 0;
+			// Right after a sync, as a user may choose it
+			DownloadHelper.get().SyncNow();
 			Assert.Equal(12, DownloadHelper.get().DownloadAll(counts.Add, delegate { downloaded++; }));
 			Assert.Equal(new[] { 10, 12 }, counts);
 			Assert.Equal(12, downloaded);
 			Assert.Equal(12, Directory.GetFiles(_feed.SaveFolder, "*.jpg").Length);
+			// Asked again within 15 seconds, it does nothing
+			Assert.Equal(0, DownloadHelper.get().DownloadAll(null, null));
 
+			SetField(DownloadHelper.get(), "_lastDownloadAllTime", DateTime.UtcNow.AddDays(-2));
 			_feed.StartTrialDaysAgo(31);
 			Assert.Equal(-1, DownloadHelper.get().DownloadAll(null, null));
 		}
@@ -194,7 +200,7 @@ namespace Tests
 
 			Assert.True(wallpapers.SetWallpaper("b.jpg"));
 			Assert.Equal(_feed.SaveFolder + "b.jpg", WindowsAPI.GetDesktopWallpaperPath());
-			Assert.Equal("b.jpg", wallpapers.GetCurrentWallpaperFilePath());
+			Assert.Equal(_feed.SaveFolder + "b.jpg", wallpapers.GetCurrentWallpaperFilePath());
 			string next = wallpapers.getWallpaperList()[(wallpapers.getWallpaperList().IndexOf(_feed.SaveFolder + "b.jpg") + 1) % 3];
 			Assert.True(wallpapers.SlideShowNext());
 			Assert.Equal(next, WindowsAPI.GetDesktopWallpaperPath());

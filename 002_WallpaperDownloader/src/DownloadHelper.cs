@@ -311,12 +311,13 @@ namespace WallpaperDownloader
                     request += "&up=" + HttpUtility.UrlEncode(UserProfile.get().getUserPassCode());
                 }
 
+                HttpWebResponse getResponse = null;
                 try
                 {
                     Trace.WriteLine("Sending Request: " + StripPassCode(request));
 
                     HttpWebRequest getRequest = CreateWebRequest(request);
-                    HttpWebResponse getResponse = (HttpWebResponse)getRequest.GetResponse();
+                    getResponse = (HttpWebResponse)getRequest.GetResponse();
 
                     //Find out whether sending again.
                     fSendMore = false;
@@ -359,7 +360,6 @@ namespace WallpaperDownloader
 
                         pageNumber++;
                     }
-                    getResponse.Close();
                     _lastErrorMessage = null;
                 }
                 catch (Exception ex)
@@ -367,6 +367,11 @@ namespace WallpaperDownloader
                     fSendMore = false;
                     _lastErrorMessage = ex.Message;
                     Trace.WriteLine(ex.Message);
+                }
+                finally
+                {
+                    if (getResponse != null)
+                        getResponse.Close();
                 }
             }
 
@@ -448,7 +453,7 @@ namespace WallpaperDownloader
 
         public int DownloadAll(CountListener countListener, DownloadListener downloadListener)
         {
-            TimeSpan timeSpan = DateTime.UtcNow - _lastSyncTime;
+            TimeSpan timeSpan = DateTime.UtcNow - _lastDownloadAllTime;
             if (timeSpan.TotalMilliseconds < 15000)
             {
                 _lastDownloadAllTime = DateTime.UtcNow;
@@ -492,13 +497,14 @@ namespace WallpaperDownloader
                     strRequest += "&up=" + HttpUtility.UrlEncode(UserProfile.get().getUserPassCode());
                 }
 
+                HttpWebResponse getResponse = null;
                 try
                 {
                     Trace.WriteLine("Sending Request: " + StripPassCode(strRequest));
 
                     
                     HttpWebRequest getRequest = CreateWebRequest(strRequest);
-                    HttpWebResponse getResponse = (HttpWebResponse)getRequest.GetResponse();
+                    getResponse = (HttpWebResponse)getRequest.GetResponse();
 
                     //Find out whether sending again.
                     fSendMore = false;
@@ -545,7 +551,6 @@ namespace WallpaperDownloader
                         }
                         pageNumber++;
                     }
-                    getResponse.Close();
                     _lastErrorMessage = null;
                 }
                 catch (Exception ex)
@@ -554,6 +559,11 @@ namespace WallpaperDownloader
                     fSyncSucceed = false;
                     _lastErrorMessage = ex.Message;
                     Trace.WriteLine(ex.Message);
+                }
+                finally
+                {
+                    if (getResponse != null)
+                        getResponse.Close();
                 }
             }
 
@@ -607,12 +617,13 @@ namespace WallpaperDownloader
             string request = "http://www.imagefeed.example/ver";
             request += "?v=" + HttpUtility.UrlEncode(Globals.GetVersionString());
 
+            HttpWebResponse getResponse = null;
             try
             {
                 Trace.WriteLine("Sending Request: " + request);
                 
                 HttpWebRequest getRequest = CreateWebRequest(request);
-                HttpWebResponse getResponse = (HttpWebResponse)getRequest.GetResponse();              
+                getResponse = (HttpWebResponse)getRequest.GetResponse();              
 
                 if (getResponse.StatusCode == HttpStatusCode.OK)
                 {
@@ -635,7 +646,8 @@ namespace WallpaperDownloader
                         responseLine = reader.ReadLine();
                     }
 
-                    if (Globals.GetVersionString().CompareTo( upgradeVersion) < 0)
+                    Version newVersion;
+                    if (Version.TryParse(upgradeVersion, out newVersion) && new Version(Globals.GetVersionString()) < newVersion)
                     {
                         fNeedToUpdate = true;
                         _upgradeVersion = upgradeVersion;
@@ -646,12 +658,16 @@ namespace WallpaperDownloader
                     }
                     _lastCheckUpgradeTime = DateTime.UtcNow;
                 }
-                getResponse.Close();
             }
             catch (Exception ex)
             {
                 _lastErrorMessage = ex.Message;
                 Trace.WriteLine(ex.Message);
+            }
+            finally
+            {
+                if (getResponse != null)
+                    getResponse.Close();
             }
             return fNeedToUpdate;
         }
@@ -667,7 +683,8 @@ namespace WallpaperDownloader
             
             if( !string.IsNullOrEmpty(_upgradeVersion))
             {            
-                if (Globals.GetVersionString().CompareTo(_upgradeVersion) < 0)
+                Version newVersion;
+                if (Version.TryParse(_upgradeVersion, out newVersion) && new Version(Globals.GetVersionString()) < newVersion)
                 {                   
                     fRet = true;
                 }

@@ -422,8 +422,8 @@ namespace WallpaperDownloader
             List<string> aList = (UseUserSelectedImages()) ? this._listWallpaperUserSelection : this._listWallpaperSlideShow;
             if (aList.Count > this._slideshowIndex && this._slideshowIndex >= 0)
             {
-                // Entries of the folder list are bare file names, not full paths.
-                wallpaperFilePath = aList[this._slideshowIndex];
+                // Entries of both lists are file names of the save folder.
+                wallpaperFilePath = SettingHelper.get().GetImageFullPath(aList[this._slideshowIndex]);
             }
             // Falls back to the desktop's own wallpaper when no list entry is current, for example
             // right after a list reset.

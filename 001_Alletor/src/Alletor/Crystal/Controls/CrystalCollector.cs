@@ -303,9 +303,9 @@ namespace Alletor.Crystal.Controls
 		/// <returns>The new crystalimage</returns>
 		public virtual CrystalImageItem AddImage(Image fullImage, Image thumbImage, String imageName)
 		{
-			// Both images are required; a null for either adds nothing and returns null instead of
-			// an item.
-			if (fullImage == null || thumbImage == null)
+			// The full image is required; without it nothing is added and null is returned. A
+			// missing thumbnail is generated from it when first needed.
+			if (fullImage == null)
 				return null;
 
 			CrystalImageItem crystalImage = CreateCrystalImage();
@@ -422,6 +422,7 @@ namespace Alletor.Crystal.Controls
 					// Save new thumb
 					if (OrgImage != null && PersistThumbnails == true)					
 						Thumbnailer.Store(thumbPath, OrgImage, crystalImage.LastWriteTime, pp.RawFormat);				
+					crystalImage.ThumbnailImage = OrgImage;
 				}
 
 				// unload original image
@@ -936,13 +937,17 @@ namespace Alletor.Crystal.Controls
 		/// </summary>
 		public override void PurgeImages()
 		{
+			CrystalImageGridView view = GridView;
 
 			// Dispose old references
 			_gridModel = null;
 
-			// Tell the grid to recalculate
-			if (GridView != null)
+			// Tell the grid to recalculate, on a new model that keeps the view
+			if (view != null)
+			{
+				GridModel.View = view;
 				UpdateResizeVirtualGrid();
+			}
 
 			// Dropping the model leaves its images to the garbage collector rather than disposing
 			// them; the forced collection reclaims them at once.

@@ -53,7 +53,7 @@ namespace Alletor.Crystal.Controls
 			{
 				_unpackTotal++;
 				//Based on testing, let's wait until the 4th image has been unpacked, so that spacing grid sizes are pretty much final:
-				if (_unpackTotal > 3)
+				if (_unpackTotal == 4)
 				{
 					//load the initial image:
 					InitInitialImage(0, true);
@@ -118,6 +118,7 @@ namespace Alletor.Crystal.Controls
 				if (_waitUnpackForm is ICrystalWaitUnpack)
 				{
 					ICrystalWaitUnpack unpackForm = (ICrystalWaitUnpack)_waitUnpackForm;
+					unpackForm.UnpackTerminated -= new System.EventHandler(_waitUnpackForm_UnpackTerminated);
 					unpackForm.UnpackTerminated += new System.EventHandler(_waitUnpackForm_UnpackTerminated);
 					unpackForm.ImageName = Path.GetFileName(fileName);
 					unpackForm.StartShow();

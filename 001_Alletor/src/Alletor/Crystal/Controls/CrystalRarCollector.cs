@@ -175,6 +175,8 @@ namespace Alletor.Crystal.Controls
 			}
 
 			PurgeImages();
+			if (_rarFile != null)
+				_rarFile.Dispose();
 			_rarFile = null;
 
 			KillCollectionThread();
@@ -197,6 +199,7 @@ namespace Alletor.Crystal.Controls
 				{
 					// found: extract the file
 					_unrarFile.Extract();
+					_unrarFile.Dispose();
 					return true;
 				}
 				else
@@ -205,6 +208,7 @@ namespace Alletor.Crystal.Controls
 					_unrarFile.Skip();
 				}
 			}
+			_unrarFile.Dispose();
 			return false;
 		}
 

@@ -32,9 +32,9 @@ namespace Alletor.Crystal.Controls
 				Image thumbImage;
 				if (UseFileStream)
 				{
-					FileStream stream = new FileStream(thumbFullPath, FileMode.Open, FileAccess.Read);
-					thumbImage = Image.FromStream(stream);
-					stream.Close();
+					// The image reads its stream as long as it lives: it gets the file's bytes in
+					// memory, and the file is closed at once
+					thumbImage = Image.FromStream(new MemoryStream(File.ReadAllBytes(thumbFullPath)));
 				}
 				else
 				{

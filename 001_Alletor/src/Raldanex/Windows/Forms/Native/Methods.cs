@@ -30,7 +30,7 @@ namespace Raldanex.Windows.Forms.Native
 		public RECT rgrc1;
 		public RECT rgrc2;
 		public RECT rgrc3;
-		public WINDOWPOS lppos;
+		public IntPtr lppos;
 	}
 
 	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Auto)]
@@ -40,7 +40,7 @@ namespace Raldanex.Windows.Forms.Native
 		public int dwDrawStage;
 		public IntPtr hdc;
 		public RECT rc;
-		public int dwItemSpec;
+		public IntPtr dwItemSpec;
 		public int uItemState;
 		public IntPtr lItemlParam;
 	}
@@ -58,7 +58,7 @@ namespace Raldanex.Windows.Forms.Native
 	public struct NMHDR
 	{
 		public IntPtr hwndFrom;
-		public uint idFrom;
+		public UIntPtr idFrom;
 		public uint code;
 	}
 
@@ -104,17 +104,5 @@ namespace Raldanex.Windows.Forms.Native
 		public int top;
 		public int right;
 		public int bottom;
-	}
-
-	[StructLayout(LayoutKind.Sequential)]
-	public struct WINDOWPOS
-	{
-		public IntPtr hwnd;
-		public IntPtr hwndInsertAfter;
-		public int x;
-		public int y;
-		public int cx;
-		public int cy;
-		public uint flags;
 	}
 }
