@@ -377,17 +377,17 @@ namespace Alletor.Crystal.Controls
 			if (String.IsNullOrEmpty(imageFileName))
 				return false;
 
-			System.IO.FileInfo ii;
+			System.IO.FileInfo fileInfo;
 
 			if (System.IO.File.Exists(imageFileName))
 			{
-				ii = new System.IO.FileInfo(imageFileName);
+				fileInfo = new System.IO.FileInfo(imageFileName);
 
 				// Create crystalimage
 				CrystalImageItem crystalImage = CreateCrystalImage();
 				// The item's path fields and LastWriteTime come from the file, and the thumbnail
 				// check below relies on that timestamp.
-				crystalImage.SplitImagePath(ii.FullName);
+				crystalImage.SplitImagePath(fileInfo.FullName);
 				if (GridView != null)
 					crystalImage.BorderColor = GridView.CellBorderColor;
 
@@ -401,11 +401,11 @@ namespace Alletor.Crystal.Controls
 				GridModel.CalculateVirtualGrid();
 
 				// Load original image
-				Image pp;
+				Image fullImage;
 				// If the full image cannot be loaded, the item has already been added to the model
 				// and stays there although false is returned.
 				if (LoadImage(ref crystalImage))
-					pp = crystalImage.FullImage;
+					fullImage = crystalImage.FullImage;
 				else
 					return false;
 
@@ -417,21 +417,21 @@ namespace Alletor.Crystal.Controls
 				if (result == false)
 				{
 					// Generate thumbnail
-					Image OrgImage = Thumbnailer.Generate(pp, crystalImage.ImageRect.Size);
+					Image thumbImage = Thumbnailer.Generate(fullImage, crystalImage.ImageRect.Size);
 
 					// Save new thumb
-					if (OrgImage != null && PersistThumbnails == true)					
-						Thumbnailer.Store(thumbPath, OrgImage, crystalImage.LastWriteTime, pp.RawFormat);				
-					crystalImage.ThumbnailImage = OrgImage;
+					if (thumbImage != null && PersistThumbnails == true)					
+						Thumbnailer.Store(thumbPath, thumbImage, crystalImage.LastWriteTime, fullImage.RawFormat);				
+					crystalImage.ThumbnailImage = thumbImage;
 				}
 
 				// unload original image
-				if (pp != null)
+				if (fullImage != null)
 				{
 					// The reference on the item is cleared before the image is disposed, so the
 					// item is never left holding a disposed Image.
 					crystalImage.FullImage = null;
-					pp.Dispose();
+					fullImage.Dispose();
 				}
 
 				// Update

@@ -59,7 +59,7 @@ namespace Alletor.Crystal.Controls
             // With no grid there is nothing to fill: nothing is added and the call reports
             // failure.
             if (this.GridView == null) return false;
-            List<CrystalImageItem> _list = new List<CrystalImageItem>();
+            List<CrystalImageItem> designItems = new List<CrystalImageItem>();
             for (int counter = 0; counter < _designCount; counter++)
             {
                 CrystalImageItem item = CreateCrystalImage();
@@ -68,9 +68,9 @@ namespace Alletor.Crystal.Controls
                 // Every even index starts selected, so 15 of the 30 samples show as selected.
                 if (counter % 2 == 0) item.Selected = true;
                 if (this.GridView != null) item.BorderColor = this.GridView.CellBorderColor;
-                _list.Add(item);
+                designItems.Add(item);
             }
-            _gridModel.AddList(_list);
+            _gridModel.AddList(designItems);
             // The virtual grid must be laid out before the loop below, because each thumbnail is
             // sized from item.ImageRect.
             _gridModel.CalculateVirtualGrid();

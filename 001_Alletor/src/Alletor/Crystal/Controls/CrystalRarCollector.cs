@@ -188,27 +188,27 @@ namespace Alletor.Crystal.Controls
 
 		protected bool UnrarImage(CrystalImageItem imageItem)
 		{
-			Unrar _unrarFile = new Unrar();
-			_unrarFile.Open(CompressedFileName, Unrar.OpenMode.Extract);
-			_unrarFile.DestinationPath = ImageLocation;
+			Unrar unrarFile = new Unrar();
+			unrarFile.Open(CompressedFileName, Unrar.OpenMode.Extract);
+			unrarFile.DestinationPath = ImageLocation;
 
-			RARFileInfo zipEntry = (RARFileInfo)imageItem.Tag;
-			while(_unrarFile.ReadHeader())
+			RARFileInfo rarEntry = (RARFileInfo)imageItem.Tag;
+			while(unrarFile.ReadHeader())
 			{
-				if (_unrarFile.CurrentFile.FileName == zipEntry.FileName)
+				if (unrarFile.CurrentFile.FileName == rarEntry.FileName)
 				{
 					// found: extract the file
-					_unrarFile.Extract();
-					_unrarFile.Dispose();
+					unrarFile.Extract();
+					unrarFile.Dispose();
 					return true;
 				}
 				else
 				{
 					//no file: proceed to next entry
-					_unrarFile.Skip();
+					unrarFile.Skip();
 				}
 			}
-			_unrarFile.Dispose();
+			unrarFile.Dispose();
 			return false;
 		}
 
