@@ -32,8 +32,4 @@ namespace Alletor.Crystal.Controls
 
 	}
 	#endregion
-
-
-	#region class CrystalImageViewer
-	#endregion
 }
